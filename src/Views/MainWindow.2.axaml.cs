@@ -2,14 +2,18 @@ using MarkdownEditor.ViewModels;
 using Avalonia;
 using Avalonia.Animation;
 using Avalonia.Controls;
+using Avalonia.Controls.Presenters;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Data.Converters;
 using Avalonia.Input;
 using Avalonia.Interactivity;
+using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Platform;
 using Avalonia.Styling;
+using AvaloniaEdit;
 using AvaloniaEdit.Editing;
 using AvaloniaEdit.Highlighting;
 using AvaloniaEdit.Highlighting.Xshd;
@@ -19,6 +23,8 @@ namespace MarkdownEditor.Views;
 
 public partial class MainWindow : Window
 {
+    private void InitializeComponent() => BuildLayout();
+
     private void BuildLayout()
     {
         Icon = new WindowIcon(AssetLoader.Open(new Uri("avares://GarnoMex/Assets/markus-logo.png")));
@@ -29,10 +35,10 @@ public partial class MainWindow : Window
         KeyBindings.Add(CreateKeyBinding("Cmd+O", "OpenFileCommand"));
         KeyBindings.Add(CreateKeyBinding("Cmd+S", "SaveFileCommand"));
         KeyBindings.Add(CreateKeyBinding("Cmd+Shift+S", "SaveFileAsCommand"));
-        KeyBindings.Add(CreateKeyBinding("Cmd+T", "NewTabCommand"));
+        KeyBindings.Add(CreateKeyBinding("Cmd+T", "AddNewTabCommand"));
 
         var fileMenu = new NativeMenu();
-        fileMenu.Items.Add(CreateMenuItem("_New Tab", "Cmd+T", "NewTabCommand"));
+        fileMenu.Items.Add(CreateMenuItem("_New Tab", "Cmd+T", "AddNewTabCommand"));
         fileMenu.Items.Add(CreateMenuItem("_Open...", "Cmd+O", "OpenFileCommand"));
         fileMenu.Items.Add(new NativeMenuItemSeparator());
         fileMenu.Items.Add(CreateMenuItem("_Save", "Cmd+S", "SaveFileCommand"));
@@ -56,10 +62,21 @@ public partial class MainWindow : Window
         menu.Items.Add(new NativeMenuItem { Header = "_View", Menu = viewMenu });
         NativeMenu.SetMenu(this, menu);
 
+        // Fluent's own colours (menus, the selected tab, pressed and hovered buttons) follow the theme too.
+        this.Bind(RequestedThemeVariantProperty, new Binding("IsDarkMode")
+        {
+            Converter = new FuncValueConverter<bool, ThemeVariant>(isDark => isDark ? ThemeVariant.Dark : ThemeVariant.Light)
+        });
+
         var dockPanel = new DockPanel();
         // Tracks the theme brush exposed by the window's view model.
-        dockPanel.Bind(Panel.BackgroundProperty, new Binding("BackgroundBrush"));
+        dockPanel.Bind(Panel.BackgroundProperty, new Binding("BackgroundColor"));
         Content = dockPanel;
+
+        // The NativeMenu above shows only where the system has a global menu; elsewhere this bar shows it.
+        var menuBar = new Border { Child = new NativeMenuBar(), [DockPanel.DockProperty] = Dock.Top };
+        menuBar.Bind(Border.BackgroundProperty, new Binding("SecondaryBackgroundColor"));
+        dockPanel.Children.Add(menuBar);
 
         var tabControl = new TabControl
         {
@@ -91,13 +108,18 @@ public partial class MainWindow : Window
             Setters =
             {
                 new Setter(TemplatedControl.BackgroundProperty, Brushes.Transparent),
-                new Setter(TemplatedControl.ForegroundProperty, CreateWindowViewModelBinding("ForegroundBrush")),
+                new Setter(TemplatedControl.ForegroundProperty, CreateWindowViewModelBinding("ForegroundColor")),
                 new Setter(TemplatedControl.BorderThicknessProperty, new Thickness(0)),
                 new Setter(TemplatedControl.PaddingProperty, new Thickness(8, 4, 8, 4)),
                 new Setter(MarginProperty, new Thickness(0)),
                 new Setter(TemplatedControl.CornerRadiusProperty, new CornerRadius(4)),
                 new Setter(TemplatedControl.FontSizeProperty, 13d)
             }
+        });
+
+        tabControl.Styles.Add(new Style(x => x.OfType<Button>().Class("toolbar-btn").Class("active"))
+        {
+            Setters = { new Setter(TemplatedControl.BackgroundProperty, CreateWindowViewModelBinding("ActiveBackgroundColor")) }
         });
 
         tabControl.Styles.Add(new Style(x => x.OfType<TabItem>())
@@ -107,7 +129,7 @@ public partial class MainWindow : Window
                 new Setter(TemplatedControl.FontSizeProperty, 13d),
                 new Setter(TemplatedControl.PaddingProperty, new Thickness(10, 4, 10, 4)),
                 new Setter(MinHeightProperty, 30d),
-                new Setter(TemplatedControl.ForegroundProperty, CreateWindowViewModelBinding("ForegroundBrush"))
+                new Setter(TemplatedControl.ForegroundProperty, CreateWindowViewModelBinding("ForegroundColor"))
             }
         });
 
@@ -136,6 +158,139 @@ public partial class MainWindow : Window
         nameScope.Register("MainTabControl", tabControl);
         NameScope.SetNameScope(this, nameScope);
         nameScope.Complete();
+    }
+
+    /// <summary>
+    /// The tab strip on top, on the secondary background, and the selected tab's content below it.
+    /// </summary>
+    private Control BuildTabControlTemplate(TabControl control, INameScope scope)
+    {
+        var itemsPresenter = new ItemsPresenter { Name = "PART_ItemsPresenter", ItemsPanel = control.ItemsPanel };
+        var tabStrip = new Border
+        {
+            Child = itemsPresenter,
+            BorderThickness = new Thickness(0, 0, 0, 1),
+            [DockPanel.DockProperty] = Dock.Top
+        };
+        tabStrip.Bind(Border.BackgroundProperty, new Binding("SecondaryBackgroundColor"));
+        tabStrip.Bind(Border.BorderBrushProperty, new Binding("BorderColor"));
+
+        var contentPresenter = new ContentPresenter { Name = "PART_SelectedContentHost" };
+        contentPresenter.Bind(ContentPresenter.ContentProperty, new Binding(nameof(TabControl.SelectedContent)) { Source = control });
+        contentPresenter.Bind(ContentPresenter.ContentTemplateProperty, new Binding(nameof(TabControl.SelectedContentTemplate)) { Source = control });
+
+        scope.Register(itemsPresenter.Name, itemsPresenter);
+        scope.Register(contentPresenter.Name, contentPresenter);
+        return new DockPanel { Children = { tabStrip, contentPresenter } };
+    }
+
+    private Control BuildTabHeader(MarkdownTabViewModel tab, INameScope scope)
+    {
+        var title = new TextBlock { VerticalAlignment = VerticalAlignment.Center };
+        title.Bind(TextBlock.TextProperty, new Binding(nameof(MarkdownTabViewModel.DisplayTitle)));
+
+        var closeButton = new Button
+        {
+            Content = "✕",
+            CommandParameter = tab,
+            Background = Brushes.Transparent,
+            Padding = new Thickness(4, 0),
+            FontSize = 11
+        };
+        closeButton.Bind(Button.CommandProperty, CreateWindowViewModelBinding("CloseTabCommand"));
+        closeButton.Bind(TemplatedControl.ForegroundProperty, CreateWindowViewModelBinding("ForegroundColor"));
+
+        return new StackPanel { Orientation = Orientation.Horizontal, Spacing = 6, Children = { title, closeButton } };
+    }
+
+    /// <summary>
+    /// The toolbar above the raw editor and the pretty view; only the one for the tab's view is visible.
+    /// </summary>
+    private Control BuildTabContent(MarkdownTabViewModel tab, INameScope scope)
+    {
+        var toolbar = new WrapPanel();
+        toolbar.Children.Add(CreateToolbarButton("Bold", new Binding("FormatBoldCommand")));
+        toolbar.Children.Add(CreateToolbarButton("Italic", new Binding("FormatItalicCommand")));
+        toolbar.Children.Add(CreateToolbarButton("H1", new Binding("FormatHeading1Command")));
+        toolbar.Children.Add(CreateToolbarButton("H2", new Binding("FormatHeading2Command")));
+        toolbar.Children.Add(CreateToolbarButton("H3", new Binding("FormatHeading3Command")));
+        toolbar.Children.Add(CreateToolbarButton("• List", new Binding("FormatBulletListCommand")));
+        toolbar.Children.Add(CreateToolbarButton("1. List", new Binding("FormatNumberedListCommand")));
+        toolbar.Children.Add(CreateToolbarButton("Code", new Binding("FormatCodeCommand")));
+        toolbar.Children.Add(CreateToolbarButton("Code Block", new Binding("FormatCodeBlockCommand")));
+        toolbar.Children.Add(CreateToolbarButton("Quote", new Binding("FormatQuoteCommand")));
+
+        var linkButton = CreateToolbarButton("Link", null);
+        linkButton.Tag = tab;
+        linkButton.Click += OnInsertHyperlink;
+        toolbar.Children.Add(linkButton);
+        var imageButton = CreateToolbarButton("Image", null);
+        imageButton.Tag = tab;
+        imageButton.Click += OnInsertImage;
+        toolbar.Children.Add(imageButton);
+
+        var rawButton = CreateToolbarButton("Raw", new Binding("SetRawViewCommand"));
+        rawButton.BindClass("active", new Binding("!IsPrettyView"), null!);
+        toolbar.Children.Add(rawButton);
+        var prettyButton = CreateToolbarButton("Pretty", new Binding("SetPrettyViewCommand"));
+        prettyButton.Content = new StackPanel
+        {
+            Orientation = Orientation.Horizontal,
+            Spacing = 4,
+            Children = { new TextBlock { Text = "Pretty" }, new TextBlock { Name = "SparkleEmoji", Text = "✨" } }
+        };
+        prettyButton.BindClass("active", new Binding("IsPrettyView"), null!);
+        toolbar.Children.Add(prettyButton);
+
+        toolbar.Children.Add(CreateToolbarButton("Theme", CreateWindowViewModelBinding("ToggleThemeCommand")));
+        toolbar.Children.Add(CreateToolbarButton("Small", CreateWindowViewModelBinding("SetTextSizeSmallCommand")));
+        toolbar.Children.Add(CreateToolbarButton("Medium", CreateWindowViewModelBinding("SetTextSizeMediumCommand")));
+        toolbar.Children.Add(CreateToolbarButton("Large", CreateWindowViewModelBinding("SetTextSizeLargeCommand")));
+
+        var toolbarBorder = new Border
+        {
+            Child = toolbar,
+            Padding = new Thickness(4),
+            BorderThickness = new Thickness(0, 0, 0, 1),
+            [DockPanel.DockProperty] = Dock.Top
+        };
+        toolbarBorder.Bind(Border.BackgroundProperty, CreateWindowViewModelBinding("TertiaryBackgroundColor"));
+        toolbarBorder.Bind(Border.BorderBrushProperty, CreateWindowViewModelBinding("BorderColor"));
+
+        var editor = new TextEditor
+        {
+            ShowLineNumbers = true,
+            WordWrap = true,
+            Padding = new Thickness(10),
+            FontFamily = new FontFamily("Consolas,Menlo,DejaVu Sans Mono,monospace"),
+            SyntaxHighlighting = HighlightingManager.Instance.GetDefinition("MarkDown")
+        };
+        editor.Bind(TextEditorHelper.DocumentProperty, new Binding(nameof(MarkdownTabViewModel.Document)));
+        editor.Bind(IsVisibleProperty, new Binding("!IsPrettyView"));
+        editor.Bind(TemplatedControl.FontSizeProperty, CreateWindowViewModelBinding("EditorFontSize"));
+        editor.Bind(TextEditor.LineNumbersForegroundProperty, CreateWindowViewModelBinding("LineNumberColor"));
+        editor.Bind(TemplatedControl.BackgroundProperty, CreateWindowViewModelBinding("BackgroundColor"));
+        editor.Bind(TemplatedControl.ForegroundProperty, CreateWindowViewModelBinding("ForegroundColor"));
+
+        var viewer = new MarkdownViewer();
+        viewer.Bind(MarkdownViewer.MarkdownProperty, new Binding(nameof(MarkdownTabViewModel.SafeMarkdownContent)));
+        viewer.Bind(IsVisibleProperty, new Binding(nameof(MarkdownTabViewModel.IsPrettyView)));
+        viewer.Bind(TemplatedControl.BackgroundProperty, CreateWindowViewModelBinding("BackgroundColor"));
+        viewer.Bind(TemplatedControl.ForegroundProperty, CreateWindowViewModelBinding("ForegroundColor"));
+        viewer.Bind(TemplatedControl.FontSizeProperty, CreateWindowViewModelBinding("ContentFontSize"));
+
+        return new DockPanel { Children = { toolbarBorder, editor, viewer } };
+    }
+
+    private static Button CreateToolbarButton(string text, Binding? command)
+    {
+        var button = new Button { Content = text };
+        button.Classes.Add("toolbar-btn");
+        if (command != null)
+        {
+            button.Bind(Button.CommandProperty, command);
+        }
+        return button;
     }
 
     private KeyBinding CreateKeyBinding(string gesture, string commandPath)

@@ -16,7 +16,7 @@ namespace MarkdownEditor.Views
             InitializeComponent();
             // Registered on the window so presses on any toolbar button are seen here, since the
             // press comes before the button's click action runs and records the selection first.
-            AddHandler(PointerPressedEvent, OnButtonPointerPressed, RoutingStrategies.Bubble);
+            AddHandler(PointerPressedEvent, OnButtonPointerPressed, RoutingStrategies.Bubble, handledEventsToo: true);
         }
 
         protected override void OnOpened(System.EventArgs e)

@@ -72,7 +72,7 @@ public class MarkdownViewer : UserControl
             var isDarkMode = true;
             var fontScale = 1.0;
 
-            if (Background is SolidColorBrush bg)
+            if (Background is ISolidColorBrush bg)
             {
                 var color = bg.Color;
                 // Perceived brightness on a 0–255 scale, using integer division. For example,

@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace MarkdownEditor.Services
+{
+    public interface IFileService
+    {
+        Task<string> ReadFileAsync(string path);
+        Task WriteFileAsync(string path, string content);
+        string GetFileName(string path);
+    }
+}
