@@ -17,6 +17,7 @@ using AvaloniaEdit;
 using AvaloniaEdit.Editing;
 using AvaloniaEdit.Highlighting;
 using AvaloniaEdit.Highlighting.Xshd;
+using CommunityToolkit.Mvvm.Input;
 using System;
 
 namespace MarkdownEditor.Views;
@@ -47,14 +48,14 @@ public partial class MainWindow : Window
         fileMenu.Items.Add(CreateMenuItem("Export to PDF...", "Cmd+E", "ExportToPdfCommand"));
 
         var editMenu = new NativeMenu();
-        editMenu.Items.Add(new NativeMenuItem { Header = "Cu_t", Gesture = KeyGesture.Parse("Cmd+X") });
-        editMenu.Items.Add(new NativeMenuItem { Header = "_Copy", Gesture = KeyGesture.Parse("Cmd+C") });
-        editMenu.Items.Add(new NativeMenuItem { Header = "_Paste", Gesture = KeyGesture.Parse("Cmd+V") });
+        editMenu.Items.Add(new NativeMenuItem { Header = "Cu_t", Gesture = KeyGesture.Parse("Cmd+X"), Command = new RelayCommand(() => InVisibleEditor(editor => editor.Cut())) });
+        editMenu.Items.Add(new NativeMenuItem { Header = "_Copy", Gesture = KeyGesture.Parse("Cmd+C"), Command = new RelayCommand(() => InVisibleEditor(editor => editor.Copy())) });
+        editMenu.Items.Add(new NativeMenuItem { Header = "_Paste", Gesture = KeyGesture.Parse("Cmd+V"), Command = new RelayCommand(() => InVisibleEditor(editor => editor.Paste())) });
         editMenu.Items.Add(new NativeMenuItemSeparator());
-        editMenu.Items.Add(new NativeMenuItem { Header = "Select _All", Gesture = KeyGesture.Parse("Cmd+A") });
+        editMenu.Items.Add(new NativeMenuItem { Header = "Select _All", Gesture = KeyGesture.Parse("Cmd+A"), Command = new RelayCommand(() => InVisibleEditor(editor => editor.SelectAll())) });
 
         var viewMenu = new NativeMenu();
-        viewMenu.Items.Add(new NativeMenuItem { Header = "Toggle Raw/Pretty", Gesture = KeyGesture.Parse("Cmd+E") });
+        viewMenu.Items.Add(new NativeMenuItem { Header = "Toggle Raw/Pretty", Gesture = KeyGesture.Parse("Cmd+E"), Command = new RelayCommand(ToggleRawPretty) });
 
         var menu = new NativeMenu();
         menu.Items.Add(new NativeMenuItem { Header = "_File", Menu = fileMenu });

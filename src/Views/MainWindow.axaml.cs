@@ -91,6 +91,27 @@ namespace MarkdownEditor.Views
             }
         }
 
+        /// <summary>
+        /// The editor's own commands act only while its text area has the focus, which the menu took.
+        /// </summary>
+        private void InVisibleEditor(System.Action<TextEditor> action)
+        {
+            var editor = this.GetVisualDescendants().OfType<TextEditor>().FirstOrDefault(te => te.IsVisible);
+            if (editor != null)
+            {
+                editor.TextArea.Focus();
+                action(editor);
+            }
+        }
+
+        private void ToggleRawPretty()
+        {
+            if (DataContext is MainWindowViewModel { SelectedTab: { } tab })
+            {
+                (tab.IsPrettyView ? tab.SetRawViewCommand : tab.SetPrettyViewCommand).Execute(null);
+            }
+        }
+
         private void CaptureSelection()
         {
             if (DataContext is MainWindowViewModel vm && vm.SelectedTab != null)
