@@ -20,6 +20,7 @@ namespace MarkdownEditor.Services
             {
                 var document = new Document();
                 document.Info.Title = title;
+                document.Styles[StyleNames.Normal].Font.Name = "DejaVu Sans";
                 var section = document.AddSection();
 
                 var pipeline = new MarkdownPipelineBuilder().UseAdvancedExtensions().Build();
