@@ -233,13 +233,12 @@ public partial class MainWindow : Window
         var rawButton = CreateToolbarButton("Raw", new Binding("SetRawViewCommand"));
         rawButton.BindClass("active", new Binding("!IsPrettyView"), null!);
         toolbar.Children.Add(rawButton);
-        var prettyButton = CreateToolbarButton("Pretty", new Binding("SetPrettyViewCommand"));
-        prettyButton.Content = new StackPanel
+        var prettyButton = CreateToolbarButton(new StackPanel
         {
             Orientation = Orientation.Horizontal,
             Spacing = 4,
             Children = { new TextBlock { Text = "Pretty" }, new TextBlock { Name = "SparkleEmoji", Text = "✨" } }
-        };
+        }, new Binding("SetPrettyViewCommand"));
         prettyButton.BindClass("active", new Binding("IsPrettyView"), null!);
         toolbar.Children.Add(prettyButton);
 
@@ -283,9 +282,9 @@ public partial class MainWindow : Window
         return new DockPanel { Children = { toolbarBorder, editor, viewer } };
     }
 
-    private static Button CreateToolbarButton(string text, Binding? command)
+    private static Button CreateToolbarButton(object content, Binding? command)
     {
-        var button = new Button { Content = text };
+        var button = new Button { Content = content };
         button.Classes.Add("toolbar-btn");
         if (command != null)
         {
