@@ -40,7 +40,7 @@ namespace MarkdownEditor.Views.Renderers
 
             var grid = new Grid
             {
-                Margin = new Thickness(0, 5, 0, 5)
+                Margin = new Thickness(0)
             };
 
             // Add column definitions
