@@ -30,6 +30,12 @@ public partial class MainWindowViewModel : ViewModelBase
     [ObservableProperty]
     private string _textSize = "Small"; // Small, Medium, Large
 
+    /// <summary>
+    /// Why the last save or export failed, shown in the window until the next one starts.
+    /// </summary>
+    [ObservableProperty]
+    private string? _errorMessage;
+
     private readonly IPdfExportService _pdfExportService;
 
     public MainWindowViewModel(IPdfExportService? pdfExportService = null, string? initialFilePath = null)
@@ -146,6 +152,7 @@ public partial class MainWindowViewModel : ViewModelBase
     {
         // Without a StorageProvider nothing is saved, not even a tab that already has a path.
         if (SelectedTab == null || StorageProvider == null) return;
+        ErrorMessage = null;
 
         try
         {
@@ -156,12 +163,13 @@ public partial class MainWindowViewModel : ViewModelBase
             }
             else
             {
-                SelectedTab.SaveToFile(SelectedTab.FilePath);
+                await SelectedTab.SaveToFile(SelectedTab.FilePath);
             }
         }
         catch (Exception ex)
         {
             Console.WriteLine($"Error saving file: {ex.Message}");
+            ErrorMessage = $"Error saving file: {ex.Message}";
         }
     }
 
@@ -169,6 +177,7 @@ public partial class MainWindowViewModel : ViewModelBase
     private async Task SaveFileAs()
     {
         if (SelectedTab == null || StorageProvider == null) return;
+        ErrorMessage = null;
 
         try
         {
@@ -191,12 +200,13 @@ public partial class MainWindowViewModel : ViewModelBase
             // A null result means the picker was cancelled, and nothing is written.
             if (result != null)
             {
-                SelectedTab.SaveToFile(result.Path.LocalPath);
+                await SelectedTab.SaveToFile(result.Path.LocalPath);
             }
         }
         catch (Exception ex)
         {
             Console.WriteLine($"Error saving file: {ex.Message}");
+            ErrorMessage = $"Error saving file: {ex.Message}";
         }
     }
 
@@ -204,6 +214,7 @@ public partial class MainWindowViewModel : ViewModelBase
     private async Task ExportToPdf()
     {
         if (SelectedTab == null || StorageProvider == null) return;
+        ErrorMessage = null;
 
         try
         {
@@ -234,6 +245,7 @@ public partial class MainWindowViewModel : ViewModelBase
         catch (Exception ex)
         {
             Console.WriteLine($"Error exporting to PDF: {ex.Message}");
+            ErrorMessage = $"Error exporting to PDF: {ex.Message}";
         }
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using MarkdownEditor.Services;
@@ -120,7 +121,7 @@ namespace MarkdownEditor.ViewModels
             }
         }
 
-        public async void SaveToFile(string path)
+        public async Task SaveToFile(string path)
         {
             try
             {
@@ -133,6 +134,7 @@ namespace MarkdownEditor.ViewModels
             catch (Exception ex)
             {
                 Console.WriteLine($"Error saving file {path}: {ex.Message}");
+                throw;
             }
         }
 

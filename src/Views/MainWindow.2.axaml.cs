@@ -55,7 +55,6 @@ public partial class MainWindow : Window
         editMenu.Items.Add(new NativeMenuItem { Header = "Select _All", Gesture = KeyGesture.Parse("Cmd+A"), Command = new RelayCommand(() => InVisibleEditor(editor => editor.SelectAll())) });
 
         var viewMenu = new NativeMenu();
-        viewMenu.Items.Add(new NativeMenuItem { Header = "Toggle Raw/Pretty", Gesture = KeyGesture.Parse("Cmd+E"), Command = new RelayCommand(ToggleRawPretty) });
 
         var menu = new NativeMenu();
         menu.Items.Add(new NativeMenuItem { Header = "_File", Menu = fileMenu });
@@ -78,6 +77,12 @@ public partial class MainWindow : Window
         var menuBar = new Border { Child = new NativeMenuBar(), [DockPanel.DockProperty] = Dock.Top };
         menuBar.Bind(Border.BackgroundProperty, new Binding("SecondaryBackgroundColor"));
         dockPanel.Children.Add(menuBar);
+
+        // Tells of a failed save or export, which would otherwise pass unseen.
+        var errorText = new TextBlock { Foreground = new SolidColorBrush(Color.Parse("#FF6B6B")), Padding = new Thickness(10, 4), [DockPanel.DockProperty] = Dock.Bottom };
+        errorText.Bind(TextBlock.TextProperty, new Binding("ErrorMessage"));
+        errorText.Bind(IsVisibleProperty, new Binding("ErrorMessage") { Converter = ObjectConverters.IsNotNull });
+        dockPanel.Children.Add(errorText);
 
         var tabControl = new TabControl
         {

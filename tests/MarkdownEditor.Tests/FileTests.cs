@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Avalonia.Controls;
+using Avalonia.VisualTree;
 using Avalonia.Headless.XUnit;
 using Avalonia.Platform.Storage;
 using MarkdownEditor.Services;
@@ -67,6 +69,15 @@ public class FileTests
         Assert.EndsWith(" *", vm.SelectedTab.DisplayTitle);
         await vm.SaveFileCommand.ExecuteAsync(null);
         Ui.WaitFor(() => File.ReadAllText(path) == "second" && !vm.SelectedTab.IsDirty);
+
+        // A write that fails is told in the window until a save that works.
+        vm.SelectedTab.FilePath = Path.Combine(path, "under-a-file.md");
+        await vm.SaveFileCommand.ExecuteAsync(null);
+        Ui.Settle(window);
+        Assert.Contains(window.GetVisualDescendants().OfType<TextBlock>(), t => t.IsVisible && t.Text == vm.ErrorMessage && t.Text!.StartsWith("Error saving file"));
+        vm.SelectedTab.FilePath = path;
+        await vm.SaveFileCommand.ExecuteAsync(null);
+        Assert.Null(vm.ErrorMessage);
     }
 
     [AvaloniaFact]
@@ -75,7 +86,7 @@ public class FileTests
         var oldPath = TempPath(".md");
         var newPath = TempPath(".md");
         var (window, vm) = Ui.OpenWindow();
-        vm.SelectedTab!.SaveToFile(oldPath);
+        await vm.SelectedTab!.SaveToFile(oldPath);
         vm.StorageProvider = PickerAnswering(newPath);
 
         await vm.SaveFileAsCommand.ExecuteAsync(null);
@@ -93,6 +104,10 @@ public class FileTests
         await vm.ExportToPdfCommand.ExecuteAsync(null);
         using var pdf = PdfReader.Open(path, PdfDocumentOpenMode.ReadOnly);
         Assert.Equal("Tab 1", pdf.Info.Title);
+
+        vm.StorageProvider = PickerAnswering(Path.Combine(path, "under-a-file.pdf"));
+        await vm.ExportToPdfCommand.ExecuteAsync(null);
+        Assert.StartsWith("Error exporting to PDF", vm.ErrorMessage);
     }
 
     [Fact]
