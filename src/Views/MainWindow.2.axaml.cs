@@ -37,6 +37,7 @@ public partial class MainWindow : Window
         KeyBindings.Add(CreateKeyBinding("Cmd+S", "SaveFileCommand"));
         KeyBindings.Add(CreateKeyBinding("Cmd+Shift+S", "SaveFileAsCommand"));
         KeyBindings.Add(CreateKeyBinding("Cmd+T", "AddNewTabCommand"));
+        KeyBindings.Add(new KeyBinding { Gesture = KeyGesture.Parse("Cmd+P"), Command = new RelayCommand(ToggleRawPretty) });
 
         var fileMenu = new NativeMenu();
         fileMenu.Items.Add(CreateMenuItem("_New Tab", "Cmd+T", "AddNewTabCommand"));
@@ -55,6 +56,7 @@ public partial class MainWindow : Window
         editMenu.Items.Add(new NativeMenuItem { Header = "Select _All", Gesture = KeyGesture.Parse("Cmd+A"), Command = new RelayCommand(() => InVisibleEditor(editor => editor.SelectAll())) });
 
         var viewMenu = new NativeMenu();
+        viewMenu.Items.Add(new NativeMenuItem { Header = "Toggle Raw/Pretty", Gesture = KeyGesture.Parse("Cmd+P"), Command = new RelayCommand(ToggleRawPretty) });
 
         var menu = new NativeMenu();
         menu.Items.Add(new NativeMenuItem { Header = "_File", Menu = fileMenu });

@@ -197,5 +197,7 @@ public class WindowTests
         Assert.True(vm.SelectedTab!.IsPrettyView);
         toggle.Execute(null);
         Assert.False(vm.SelectedTab.IsPrettyView);
+        window.KeyPressQwerty(PhysicalKey.P, RawInputModifiers.Meta);
+        Assert.True(vm.SelectedTab.IsPrettyView);
     }
 }
