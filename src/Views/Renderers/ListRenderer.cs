@@ -9,9 +9,9 @@ namespace MarkdownEditor.Views.Renderers
     /// </summary>
     public class ListRenderer : IMarkdownBlockRenderer
     {
-        private readonly Renderers.MarkdownRendererCoordinator _coordinator;
+        private readonly MarkdownRendererCoordinator _coordinator;
 
-        public ListRenderer(Renderers.MarkdownRendererCoordinator coordinator)
+        public ListRenderer(MarkdownRendererCoordinator coordinator)
         {
             _coordinator = coordinator;
         }
@@ -45,9 +45,9 @@ namespace MarkdownEditor.Views.Renderers
                 {
                     var itemContainer = new StackPanel();
 
-                    foreach (var block2 in listItem)
+                    foreach (var itemBlock in listItem)
                     {
-                        var control = _coordinator.RenderBlock(block2);
+                        var control = _coordinator.RenderBlock(itemBlock);
                         if (control != null)
                         {
                             itemContainer.Children.Add(control);

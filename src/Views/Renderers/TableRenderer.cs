@@ -60,18 +60,18 @@ namespace MarkdownEditor.Views.Renderers
             // Counts TableRow children only; the first of them gets the header background whether
             // or not Markdig marked it as a header.
             int rowIndex = 0;
-            foreach (var block2 in table)
+            foreach (var tableChild in table)
             {
-                if (block2 is TableRow row)
+                if (tableChild is TableRow row)
                 {
                     // Auto height lets each row grow to its tallest cell.
                     grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                     // Resets for every row, so a short row leaves its trailing columns empty.
                     var colIndex = 0;
 
-                    foreach (var block3 in row)
+                    foreach (var rowChild in row)
                     {
-                        if (block3 is TableCell cell)
+                        if (rowChild is TableCell cell)
                         {
                             var cellContainer = new StackPanel();
 
