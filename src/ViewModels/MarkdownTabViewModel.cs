@@ -231,7 +231,6 @@ namespace MarkdownEditor.ViewModels
             
             var markdownLink = $"[{text}]({url})";
             _document.Replace(Selection.Start, Selection.End - Selection.Start, markdownLink);
-            Selection.Start = Selection.Start;
             // Start 0 with label "abc" gives End 5, covering "[abc]".
             Selection.End = Selection.Start + text.Length + 2;
         }

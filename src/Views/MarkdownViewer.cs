@@ -70,7 +70,6 @@ public class MarkdownViewer : UserControl
             // Dark stays the default when Background is not a solid colour brush, such as a
             // gradient or null.
             var isDarkMode = true;
-            var fontScale = 1.0;
 
             if (Background is ISolidColorBrush bg)
             {
@@ -83,7 +82,7 @@ public class MarkdownViewer : UserControl
 
             // 14 is the base size. For example, FontSize 21 gives a scale of 1.5, so code text
             // becomes 21 and level-1 headings become 48.
-            fontScale = FontSize / 14.0;
+            var fontScale = FontSize / 14.0;
 
             _rendererCoordinator = new MarkdownRendererCoordinator(isDarkMode, fontScale);
 

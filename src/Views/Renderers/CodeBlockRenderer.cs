@@ -25,16 +25,7 @@ public class CodeBlockRenderer : IMarkdownBlockRenderer
         if (block is not CodeBlock codeBlock)
             return null;
 
-        string code;
-
-        if (codeBlock is FencedCodeBlock fencedCodeBlock)
-        {
-            code = fencedCodeBlock.Lines.ToString();
-        }
-        else
-        {
-            code = codeBlock.Lines.ToString();
-        }
+        var code = codeBlock.Lines.ToString();
 
         return new Border
         {

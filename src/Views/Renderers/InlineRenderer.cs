@@ -47,7 +47,7 @@ namespace MarkdownEditor.Views.Renderers
                         break;
                     // Soft and hard breaks are both LineBreakInline, so every source line break
                     // shows as a new line.
-                    case LineBreakInline lineBreak:
+                    case LineBreakInline:
                         inlines.Add(new Avalonia.Controls.Documents.LineBreak());
                         break;
                     case EmphasisInline emphasis:
@@ -239,7 +239,7 @@ namespace MarkdownEditor.Views.Renderers
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"{"Failed to load image"} from {url}: {ex.Message}");
+                Console.WriteLine($"Failed to load image from {url}: {ex.Message}");
             }
         }
     }
