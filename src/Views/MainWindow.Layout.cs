@@ -49,11 +49,11 @@ public partial class MainWindow : Window
         fileMenu.Items.Add(CreateMenuItem("Export to PDF...", "Cmd+E", "ExportToPdfCommand"));
 
         var editMenu = new NativeMenu();
-        editMenu.Items.Add(new NativeMenuItem { Header = "Cu_t", Gesture = KeyGesture.Parse("Cmd+X"), Command = new RelayCommand(() => InVisibleEditor(editor => editor.Cut())) });
-        editMenu.Items.Add(new NativeMenuItem { Header = "_Copy", Gesture = KeyGesture.Parse("Cmd+C"), Command = new RelayCommand(() => InVisibleEditor(editor => editor.Copy())) });
-        editMenu.Items.Add(new NativeMenuItem { Header = "_Paste", Gesture = KeyGesture.Parse("Cmd+V"), Command = new RelayCommand(() => InVisibleEditor(editor => editor.Paste())) });
+        editMenu.Items.Add(new NativeMenuItem { Header = "Cu_t", Gesture = KeyGesture.Parse("Cmd+X"), Command = new RelayCommand(() => WithVisibleEditor(editor => editor.Cut())) });
+        editMenu.Items.Add(new NativeMenuItem { Header = "_Copy", Gesture = KeyGesture.Parse("Cmd+C"), Command = new RelayCommand(() => WithVisibleEditor(editor => editor.Copy())) });
+        editMenu.Items.Add(new NativeMenuItem { Header = "_Paste", Gesture = KeyGesture.Parse("Cmd+V"), Command = new RelayCommand(() => WithVisibleEditor(editor => editor.Paste())) });
         editMenu.Items.Add(new NativeMenuItemSeparator());
-        editMenu.Items.Add(new NativeMenuItem { Header = "Select _All", Gesture = KeyGesture.Parse("Cmd+A"), Command = new RelayCommand(() => InVisibleEditor(editor => editor.SelectAll())) });
+        editMenu.Items.Add(new NativeMenuItem { Header = "Select _All", Gesture = KeyGesture.Parse("Cmd+A"), Command = new RelayCommand(() => WithVisibleEditor(editor => editor.SelectAll())) });
 
         var viewMenu = new NativeMenu();
         viewMenu.Items.Add(new NativeMenuItem { Header = "Toggle Raw/Pretty", Gesture = KeyGesture.Parse("Cmd+P"), Command = new RelayCommand(ToggleRawPretty) });

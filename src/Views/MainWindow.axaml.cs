@@ -94,7 +94,7 @@ namespace MarkdownEditor.Views
         /// <summary>
         /// The editor's own commands act only while its text area has the focus, which the menu took.
         /// </summary>
-        private void InVisibleEditor(System.Action<TextEditor> action)
+        private void WithVisibleEditor(System.Action<TextEditor> action)
         {
             var editor = this.GetVisualDescendants().OfType<TextEditor>().FirstOrDefault(te => te.IsVisible);
             if (editor != null)
